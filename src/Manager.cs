@@ -65,7 +65,7 @@ namespace Bomberman
 
     public override void Draw(GameTime gameTime)
     {
-      spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.FrontToBack, SaveStateMode.None);
+      spriteBatch.Begin(SpriteSortMode.FrontToBack, BlendState.AlphaBlend);
 
       //Draw All registerd sprites
       foreach (Sprite s in spriteList)
@@ -341,8 +341,8 @@ namespace Bomberman
         Sprite bomber2 = spriteHard.ElementAt(1);
         if (!(bomber1 is Bomber) || (((Bomber)bomber1).controlType != controllertype.user && ((Bomber)bomber1).controlType != controllertype.guardian)) Game1.gameMode = mode.end2plose;
         // Checked after the lose test so that a win can override it in the same frame.
-        if (((Bomber)bomber1).controlType == controllertype.guardian && !(bomber2 is Bomber)) Game1.gameMode = mode.end2pwin;
-        if (!(bomber2 is Bomber)) Game1.gameMode = mode.end2pwin;
+        if (bomber1 is Bomber && ((Bomber)bomber1).controlType == controllertype.guardian && !(bomber2 is Bomber)) Game1.gameMode = mode.end2pwin;
+        if (bomber1 is Bomber && !(bomber2 is Bomber)) Game1.gameMode = mode.end2pwin;
       }
       else if (Game1.gameMode == mode.end2pwin || Game1.gameMode == mode.end2plose || Game1.gameMode == mode.end1pwin || Game1.gameMode == mode.end1plose)
       {

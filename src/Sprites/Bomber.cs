@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Bomberman.Sprites
 {
@@ -283,13 +281,14 @@ namespace Bomberman.Sprites
                 else if (((ItemPanel)softCollider).type == items.upFire && fireCurrent < fireMax)
                     fireCurrent++;
                 else if (((ItemPanel)softCollider).type == items.upSpeed && speedCurrent < speedMax)
-                    speedCurrent += 0.1f;
+                    // Rounded to one decimal, or the float steps miss speedMax and pass it by one.
+                    speedCurrent = (float)System.Math.Round(speedCurrent + 0.1f, 1);
                 else if (((ItemPanel)softCollider).type == items.downBomb && bombsCurrent > bombsMin)
                     bombsCurrent--;
                 else if (((ItemPanel)softCollider).type == items.downFire && fireCurrent > fireMin)
                     fireCurrent--;
                 else if (((ItemPanel)softCollider).type == items.downSpeed && speedCurrent > speedMin)
-                    speedCurrent -= 0.1f;
+                    speedCurrent = (float)System.Math.Round(speedCurrent - 0.1f, 1);
                 ((ItemPanel)softCollider).Destroy();
             }
         }
