@@ -165,6 +165,16 @@ namespace BomberGame.Tests
                 new ItemPanel(items.upFire, player.position);
                 Frame(17);
                 Assert.Empty(Manager.spriteList.OfType<Bomb>());
+
+                // A few pixels past a far cell, on either axis, the bomb still goes on that cell.
+                Place(player, 20, 15);
+                player.position += new Vector2(4, 0);
+                Press(Keys.Space);
+                Place(player, 21, 15);
+                player.position += new Vector2(0, 7);
+                Press(Keys.Space);
+                Assert.NotNull(At<Bomb>(20, 15));
+                Assert.NotNull(At<Bomb>(21, 15));
             });
         }
 
@@ -244,6 +254,18 @@ namespace BomberGame.Tests
                 Assert.Equal(Cell(5, 1), first.position);
                 Assert.Equal(Cell(8, 1), second.position);
                 Assert.Equal(Vector2.Zero, second.deltaMove);
+
+                // A bomb stopped by a bomber standing off the grid snaps to the free cell before it.
+                Bomber[] bombers = NewGame(Keys.D2);
+                Arena();
+                Place(bombers[0], 17, 1);
+                Press(Keys.Tab);
+                Place(bombers[1], 20, 1);
+                bombers[1].box.Min.X += 10;
+                bombers[1].box.Max.X += 10;
+                Place(bombers[0], 15, 1);
+                for (int i = 0; i < 40; i++) Frame(17, Keys.D);
+                Assert.NotNull(At<Bomb>(19, 1));
             });
         }
 

@@ -130,9 +130,9 @@ namespace Bomberman.Sprites
         public void Stopped()
         {
             // Adding 8 px (8 * tileRatio vertically) rounds to the nearest cell; the cell index is
-            // multiplied by tileWidth + 1 and tileHeight + 1, so a 1 px gap is assumed between
-            // cells. Example: x = 70 gives (78 / 32) = 2, so 2 * 33 = 66.
-            this.position = new Vector2((int)((position.X + 8) / Game1.tileWidth) * (Game1.tileWidth + 1), (int)((position.Y + 8 * Game1.tileRatio) / Game1.tileHeight) * (Game1.tileHeight + 1));
+            // found and multiplied by tileWidth + 1 and tileHeight + 1, so a 1 px gap is assumed
+            // between cells. Example: x = 70 gives (78 / 33) = 2, so 2 * 33 = 66.
+            this.position = new Vector2((int)((position.X + 8) / (Game1.tileWidth + 1)) * (Game1.tileWidth + 1), (int)((position.Y + 8 * Game1.tileRatio) / (Game1.tileHeight + 1)) * (Game1.tileHeight + 1));
             box = new BoundingBox(new Vector3(position, 0),
                    new Vector3(position, 0) + new Vector3(Game1.tileWidth, Game1.tileHeight, 0));
             deltaMove = new Vector2(0, 0);
