@@ -41,19 +41,18 @@ namespace Bomberman.Sprites
             // Of the 10 outcomes, 0-6 give a panel of type 0-2, 7 gives type 3-5, and 8-9 give
             // nothing.
             var kind = Game1.rand.Next(10);
-            ItemPanel powerUp;
             if (kind < 7)
             {
                 kind = Game1.rand.Next(3);
-                // The panel registers itself with the Manager, so the local is never read.
-                powerUp = new ItemPanel((items)kind, position);
+                // The panel registers itself with the Manager.
+                new ItemPanel((items)kind, position);
             }
             else
             {
                 if (kind < 8)
                 {
                     kind = Game1.rand.Next(3, 6);
-                    powerUp = new ItemPanel((items)kind, position);
+                    new ItemPanel((items)kind, position);
                 }
             }
 

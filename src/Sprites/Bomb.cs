@@ -99,7 +99,7 @@ namespace Bomberman.Sprites
                 else Manager.RemoveHardSprite(this);
                 // Frees one of the owner's bomb slots before the blast is created.
                 bomber.bombsPlaced--;
-                var explosion = new Explosion(position, direction.all, bomber.fireCurrent, Game1.gameMilliseconds);
+                new Explosion(position, direction.all, bomber.fireCurrent, Game1.gameMilliseconds);
                 Game1.soundBank.PlayCue("Explosion");
                 bomber = null;
             }

@@ -310,9 +310,7 @@ namespace Bomberman.Sprites
                     // divides and multiplies by tileWidth + 1 and tileHeight + 1, the field's cell
                     // pitch, so tile 2 with width 32 gives x 66.
                     placedPosition = new Vector2((int)((position.X + 8) / (Game1.tileWidth + 1)) * (Game1.tileWidth + 1), (int)((position.Y + 8 * Game1.tileRatio) / (Game1.tileHeight + 1)) * (Game1.tileHeight + 1));
-                    // The Bomb object is kept by whatever its constructor registers it with; the
-                    // local b is not used again.
-                    Bomb b = new Bomb(this, placedPosition, gameTime.TotalGameTime.TotalMilliseconds);
+                    new Bomb(this, placedPosition, gameTime.TotalGameTime.TotalMilliseconds);
                 }
                 // soit yaune bombe on essai de la kick
                 else if (softCollider is Sprites.Bomb)
