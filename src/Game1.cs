@@ -40,7 +40,7 @@ namespace Bomberman
         /// </summary>
         public static int tileWidth = 32;
         public static int tileHeight = 29;
-        public static float tileRatio = (float)Game1.tileHeight / (float)Game1.tileWidth;
+        public static float tileRatio = (float)Game1.tileHeight / Game1.tileWidth;
         public static Texture2D bombWait;
         public static Texture2D explosion;
         public static Texture2D itemPanels;
