@@ -28,7 +28,7 @@ namespace Bomberman
         public Point sheetSize;
 
         //Timing Variables
-        public double timeSinceLastFrame = 0;
+        public double timeOfLastFrame = 0;
         /// <summary>
         /// Minimum gap between animation frames; Bomb compares it against total game time, not a
         /// per-frame delta.

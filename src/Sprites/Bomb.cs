@@ -32,10 +32,9 @@ namespace Bomberman.Sprites
         }
         public override void Update(GameTime gameTime)
         {
-            // timeSinceLastFrame holds the time of the last frame change, not an elapsed interval.
-            if (timeSinceLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
+            if (timeOfLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
             {
-                timeSinceLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
+                timeOfLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
                 if (sheetSize.X > 0) currentFrame.X = (currentFrame.X + 1) % sheetSize.X;
             }
             if (soft)

@@ -71,10 +71,10 @@ namespace Bomberman.Sprites
         public override void Update(GameTime gameTime)
         {
             // si enough time has passed
-            if (timeSinceLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
+            if (timeOfLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
             {
                 // move along to next sprite of sheet
-                timeSinceLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
+                timeOfLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
                 // Guard against a zero-width sheet, which would make the modulo divide by zero.
                 if (sheetSize.X > 0)
                     currentFrame.X = (currentFrame.X + 1) % sheetSize.X;

@@ -59,9 +59,9 @@ namespace Bomberman.Sprites
     {
       // Advances one frame after each millisecondsPerFrame interval; the modulo is skipped for an
       // empty sheet to avoid division by zero.
-      if (timeSinceLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
+      if (timeOfLastFrame + millisecondsPerFrame < gameTime.TotalGameTime.TotalMilliseconds)
       {
-        timeSinceLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
+        timeOfLastFrame = gameTime.TotalGameTime.TotalMilliseconds;
         if (sheetSize.X > 0) currentFrame.X = (currentFrame.X + 1) % sheetSize.X;
       }
       // All tiles of one blast share timeBoomed, so they vanish together 500 ms after detonation,
